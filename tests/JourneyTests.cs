@@ -1,5 +1,6 @@
 namespace Steadfast {
     using System;
+    using System.Collections.Generic;
     using System.IO;
     using System.Linq;
     using System.Threading;
@@ -28,7 +29,7 @@ namespace Steadfast {
         }
         void Write(Game g) { using (var f = File.Create(journey)) new XmlSerializer(typeof(Game)).Serialize(f, g); }
         Game Saved() { using (var f = File.OpenRead(journey)) return (Game)new XmlSerializer(typeof(Game)).Deserialize(f); }
-        static string Cards(System.Collections.Generic.IEnumerable<Card> cards) { return string.Join(" ", cards.Select(c => c.Rank + c.Symbol)); }
+        static string Cards(IEnumerable<Card> cards) { return string.Join(" ", cards.Select(c => c.Rank + c.Symbol)); }
         /// <summary>
         /// Closing the shown form saves the journey it holds.
         /// </summary>
@@ -47,7 +48,7 @@ namespace Steadfast {
         }
 
         [Fact] public void SelfTestWritesTheRuleChecks() {
-            var before = Environment.CurrentDirectory; Environment.CurrentDirectory = Directory.CreateDirectory(folder).FullName;
+            var before = Environment.CurrentDirectory; Environment.CurrentDirectory = folder;
             // A failed rule check opens Main's modal error box, which would block the run.
             var main = new Thread(() => Table.Main(new[] { "--self-test" })) { IsBackground = true }; main.Start();
             try { Assert.True(main.Join(TimeSpan.FromSeconds(30)), "Main is blocked"); } finally { Environment.CurrentDirectory = before; }
