@@ -23,13 +23,13 @@ namespace Steadfast {
         public string Rank { get { return Value >= 11 ? new[] { "J", "Q", "K", "A" }[Value - 11] : Value.ToString(); } }
         public string Name {
             get {
-                string[] trial = { "Dusty Road", "Rocky Path", "Steep Ascent", "Desert Heat", "Rising Waters", "Night Crossing", "Bitter Wind", "Dangerous Crossing", "Gathering Storm", "The Young Wanderer", "The Desert Matriarch", "The Elder's Passage", "The Mountain Pass" };
-                string[] gear = { "Heavy Burden", "A Long Detour", "Broken Shelter", "Dwindling Supplies", "Lost Bearings", "Weary Footsteps", "Hostile Welcome", "A Lonely Watch", "Roadside Opposition", "The Messenger's Trial", "The Widow's Journey", "The Patriarch's Burden", "The Besieged Road" };
+                string[] spade = { "Dusty Road", "Rocky Path", "Steep Ascent", "Desert Heat", "Rising Waters", "Night Crossing", "Bitter Wind", "Dangerous Crossing", "Gathering Storm", "The Young Wanderer", "The Desert Matriarch", "The Elder's Passage", "The Mountain Pass" };
+                string[] club = { "Heavy Burden", "A Long Detour", "Broken Shelter", "Dwindling Supplies", "Lost Bearings", "Weary Footsteps", "Hostile Welcome", "A Lonely Watch", "Roadside Opposition", "The Messenger's Trial", "The Widow's Journey", "The Patriarch's Burden", "The Besieged Road" };
                 string[] provision = { "Walking Stick", "Water Flask", "Traveling Cloak", "Coiled Rope", "Traveler's Staff", "Sturdy Sandals", "Oil Lantern", "Traveler's Shield", "Pilgrim's Kit" };
                 string[] heart = { "A Kind Word", "Quiet Rest", "Fresh Water", "Village Hospitality", "A Shared Meal", "Friendly Shelter", "Faithful Fellowship", "A Peaceful Haven", "A Sabbath Rest" };
                 // Each array is indexed by Value - 2. Trial suits have 13 names for 2 to 14, and
                 // the other suits have 9 names for 2 to 10.
-                return Suit == 0 ? trial[Value - 2] : Suit == 1 ? gear[Value - 2] : Suit == 2 ? provision[Value - 2] : heart[Value - 2];
+                return Suit == 0 ? spade[Value - 2] : Suit == 1 ? club[Value - 2] : Suit == 2 ? provision[Value - 2] : heart[Value - 2];
             }
         }
         /// <summary>
