@@ -175,7 +175,7 @@ namespace Steadfast {
             if (e.KeyCode == Keys.H) { Help(); return; }
             if (e.KeyCode == Keys.Escape) { selected = -1; Invalidate(); return; }
             // Keys D1 to D4 map to 0 to 3, and other keys fall outside the room range.
-            if (game.Over) return; int n = (int)e.KeyCode - (int)Keys.D1;
+            if (game.Over) return; int n = e.KeyCode - Keys.D1;
             if (n >= 0 && n < game.Room.Count) { selected = n; Invalidate(); }
             // Enter on a trial tries to use the provision, and Play refuses it when the trial is
             // not eligible.
