@@ -157,19 +157,19 @@ namespace Steadfast {
         void Clicked(object sender, MouseEventArgs e) {
             // Screen coordinates are mapped back into the 1200 by 800 layout.
             var p = new PointF((e.X - ox) / scale, (e.Y - oy) / scale);
-            var newRect = new RectangleF(720, 70, 145, 46); if (newRect.Contains(p)) { New(false); return; }
-            var practiceRect = new RectangleF(880, 70, 120, 46); if (practiceRect.Contains(p)) { New(true); return; }
-            var helpRect = new RectangleF(1015, 70, 155, 46); if (helpRect.Contains(p)) { Help(); return; }
+            if (new RectangleF(720, 70, 145, 46).Contains(p)) { New(false); return; }
+            if (new RectangleF(880, 70, 120, 46).Contains(p)) { New(true); return; }
+            if (new RectangleF(1015, 70, 155, 46).Contains(p)) { Help(); return; }
             // Once the journey is over, only the header buttons and the restart button respond.
-            if (game.Over) { var r = new RectangleF(417, 658, 255, 45); if (r.Contains(p)) New(false); return; }
+            if (game.Over) { if (new RectangleF(417, 658, 255, 45).Contains(p)) New(false); return; }
             // Clicking the selected card again deselects it.
-            for (int i = 0; i < game.Room.Count; i++) { var r = CardBox(i); if (r.Contains(p)) { selected = selected == i ? -1 : i; Invalidate(); return; } }
-            if (selected < 0) { var r = new RectangleF(417, 644, 235, 47); if (r.Contains(p) && game.Detour()) { Save(); Invalidate(); } return; }
+            for (int i = 0; i < game.Room.Count; i++) { if (CardBox(i).Contains(p)) { selected = selected == i ? -1 : i; Invalidate(); return; } }
+            if (selected < 0) { if (new RectangleF(417, 644, 235, 47).Contains(p) && game.Detour()) { Save(); Invalidate(); } return; }
             // The primary button is narrower for trials so that the "face directly" button fits
             // beside it, matching OnPaint.
-            var c = game.Room[selected]; var act = new RectangleF(417, 621, c.Trial ? 335 : 600, 48);
-            if (act.Contains(p)) Action(c.Trial);
-            else if (c.Trial) { var direct = new RectangleF(770, 621, 370, 48); if (direct.Contains(p)) Action(false); }
+            var c = game.Room[selected];
+            if (new RectangleF(417, 621, c.Trial ? 335 : 600, 48).Contains(p)) Action(c.Trial);
+            else if (c.Trial && new RectangleF(770, 621, 370, 48).Contains(p)) Action(false);
         }
         void KeysPressed(object sender, KeyEventArgs e) {
             if (e.KeyCode == Keys.H) { Help(); return; }
