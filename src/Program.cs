@@ -34,8 +34,8 @@ namespace Steadfast {
             backdropStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("background.png"); if (backdropStream != null) backdrop = Image.FromStream(backdropStream);
             game = LoadJourney() ?? Game.New(false);
             // Saves before disposing, and disposes each image before its stream.
-            FormClosing += (c, e) => { Save(); if (atlas != null) atlas.Dispose(); if (artStream != null) artStream.Dispose(); if (backdrop != null) backdrop.Dispose(); if (backdropStream != null) backdropStream.Dispose(); };
-            MouseClick += Clicked; Resize += (c, e) => Invalidate(); KeyDown += KeysPressed;
+            FormClosing += (sender, e) => { Save(); if (atlas != null) atlas.Dispose(); if (artStream != null) artStream.Dispose(); if (backdrop != null) backdrop.Dispose(); if (backdropStream != null) backdropStream.Dispose(); };
+            MouseClick += Clicked; Resize += (sender, e) => Invalidate(); KeyDown += KeysPressed;
         }
 
         Game LoadJourney() {
